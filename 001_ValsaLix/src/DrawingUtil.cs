@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using ValsaLix.Networking;
 
 namespace ValsaLix
 {
@@ -77,7 +76,7 @@ namespace ValsaLix
             return true;
         }
 
-        public static Bitmap ToBitmap(BitmapSource bitmapSource)
+        public static Bitmap ToBitmap(this BitmapSource bitmapSource)
         {
             // Scale to screen dpi
             var screenDpi = 96.0;
@@ -137,6 +136,71 @@ namespace ValsaLix
             bitmap.UnlockBits(data);
 
             return bitmap;
+        }
+
+        // Largest frame the recording studio writes (1080 lines); backdrops are scaled to fit it.
+        private const int BackdropWidth = 1920;
+        private const int BackdropHeight = 1080;
+
+        public static BitmapSource ToBitmapSource(Bitmap bitmap)
+        {
+            // Copies the pixels out as 32 bit BGRA at 96 DPI, so the result's size in DIPs equals
+            // its pixel size and the GDI+ bitmap may be disposed afterwards.
+            var rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+            var data = bitmap.LockBits(rect, System.Drawing.Imaging.ImageLockMode.ReadOnly,
+                System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            try
+            {
+                var source = BitmapSource.Create(bitmap.Width, bitmap.Height, 96.0, 96.0, PixelFormats.Bgra32, null,
+                    data.Scan0, data.Stride * bitmap.Height, data.Stride);
+                source.Freeze();
+                return source;
+            }
+            finally
+            {
+                bitmap.UnlockBits(data);
+            }
+        }
+
+        public static Bitmap CreatePlainImage(int width, int height, System.Drawing.Color color)
+        {
+            var bitmap = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            using (var graphics = Graphics.FromImage(bitmap))
+            {
+                graphics.Clear(color);
+            }
+            return bitmap;
+        }
+
+        public static Bitmap ConvertToFormat(Bitmap source, System.Drawing.Imaging.PixelFormat format)
+        {
+            // Redraws the image in the new format (not indexed); the property items, e.g. the EXIF
+            // orientation, are carried over.
+            var result = new Bitmap(source.Width, source.Height, format);
+            using (var graphics = Graphics.FromImage(result))
+            {
+                graphics.DrawImage(source, new Rectangle(0, 0, source.Width, source.Height));
+            }
+            foreach (var item in source.PropertyItems)
+            {
+                result.SetPropertyItem(item);
+            }
+            return result;
+        }
+
+        public static Bitmap ScaledBitmap(Bitmap source)
+        {
+            // Scales up or down, keeping the aspect ratio, to the largest size that fits the
+            // 1920x1080 frame; e.g. a 612x792 page becomes 834x1080.
+            var target = ZoomToRect(source.Size, new Rectangle(0, 0, BackdropWidth, BackdropHeight));
+            var result = new Bitmap(target.Width, target.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            using (var graphics = Graphics.FromImage(result))
+            {
+                graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                graphics.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
+                graphics.DrawImage(source, new Rectangle(0, 0, target.Width, target.Height));
+            }
+            return result;
         }
 
     }

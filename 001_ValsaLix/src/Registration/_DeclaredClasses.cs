@@ -200,7 +200,7 @@ namespace ValsaLix.MessageDialog
         /// <summary>
         /// Every button is enabled. A null buttons array throws NullReferenceException here.
         /// </summary>
-        public static int Show(string caption, string message, MessageBoxType boxType, string[] buttons)
+        public static int Show(string caption, string message, MessageBoxType boxType, params string[] buttons)
         {
             bool[] enableButtons = new bool[buttons.Length];
 

@@ -2,7 +2,6 @@ namespace ValsaLix.View
 {
 	using System;
 	using System.Text;
-	using System.Windows;
 	using System.Globalization;
 	using System.Resources;
 	using System.Reflection;
