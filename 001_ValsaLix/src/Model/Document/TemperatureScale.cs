@@ -1,0 +1,8 @@
+namespace ValsaLix.Model.Document
+{
+    public enum TemperatureScale
+    {
+        Celsius,
+        Fahrenheit
+    }
+}
