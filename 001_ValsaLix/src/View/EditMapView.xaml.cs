@@ -4,7 +4,6 @@ namespace ValsaLix.View
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using ValsaLix.Maps;
     using ValsaLix.Model.Document;
 
     /// <summary>

@@ -145,7 +145,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                     recordingState.availableFramerates.Value = Enumerable.Range(minWhole, maxWhole - minWhole + 1).Select(x => (double)x).ToList();
                     // If the current value is below a reasonable rate, set to max
                     if (recordingState.selectedFramerate.Value.HasValue && recordingState.selectedFramerate.Value.Value < maxWhole && recordingState.selectedFramerate.Value.Value < 30.0)
-                        recordingState.selectedFramerate.Value = maxWhole.ToMaybe();
+                        recordingState.selectedFramerate.Value = ((double)maxWhole).ToMaybe();
                 }
             });
 

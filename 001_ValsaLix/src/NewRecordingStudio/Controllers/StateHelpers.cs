@@ -4,7 +4,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
 {
     public static class StateHelpers
     {
-        public static int GetOutputWidth(RecordingState state)
+        public static int GetOutputWidth(this RecordingState state)
         {
             var aspect = state.outputAspect.GetValue();
             // Integer maths, multiplying first: 720*4/3 = 960 and 720*16/9 = 1280. Item2 must not

@@ -3,10 +3,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Windows;
-using Infrastructure;
-using Infrastructure.HumanSized;
 using System.Windows.Controls;
-using Infrastructure.Dispatching;
 
 namespace ValsaLix.NewRecordingStudio.View
 {
@@ -14,12 +11,12 @@ namespace ValsaLix.NewRecordingStudio.View
     {
         public static void Listen<T>(CancellationToken lifetime, DependencyObject obj, DependencyProperty property, ObservableValue<T> sink)
         {
-            Listen(lifetime, obj, property, x => sink.Value = x);
+            Listen<T>(lifetime, obj, property, x => sink.Value = x);
         }
 
         public static void Listen<T>(CancellationToken lifetime, DependencyObject obj, DependencyProperty property, MemoryCell<T> sink)
         {
-            Listen(lifetime, obj, property, x => sink.Value = x);
+            Listen<T>(lifetime, obj, property, x => sink.Value = x);
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace ValsaLix.NewRecordingStudio.View
         /// Updates by key difference so unchanged items keep their instances, and with them their
         /// selection state.
         /// </summary>
-        public static void SetState<TKey, TValue>(Selector selector, IEnumerable<Tuple<TKey, TValue>> newState, Maybe<TKey> selectedKey)
+        public static void SetState<TKey, TValue>(this Selector selector, IEnumerable<Tuple<TKey, TValue>> newState, Maybe<TKey> selectedKey)
         {
             var currentKeys = CurrentItems<TKey, TValue>(selector).Select(item => item.Key).ToList();
             var newKeys = newState.Select(item => item.Item1).ToList();

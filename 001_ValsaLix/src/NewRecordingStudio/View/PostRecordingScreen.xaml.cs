@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Controls;
-using Infrastructure;
 using Microsoft.Win32;
 using System.Diagnostics;
 using System.Security.Cryptography;
-using Newtonsoft.Json;
 
 namespace ValsaLix.NewRecordingStudio.View
 {

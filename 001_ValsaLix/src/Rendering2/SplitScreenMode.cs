@@ -1,0 +1,11 @@
+namespace ValsaLix.Rendering2
+{
+    /// <summary>
+    /// The side that gets the camera third in split screen.
+    /// </summary>
+    public enum SplitScreenMode
+    {
+        VideoOnLeft,
+        VideoOnRight
+    }
+}
