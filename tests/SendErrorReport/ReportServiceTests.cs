@@ -33,7 +33,7 @@ namespace Tests.SendErrorReport
             using (ErrorReportServer server = new ErrorReportServer(port, folder))
             {
                 server.Start();
-                // The endpoint of the program's App.config, moved to this test's port.
+                // The program's endpoint (tests/App.config), moved to this test's port.
                 SubmitErrorReportSoapClient service = new SubmitErrorReportSoapClient("SubmitErrorReportSoap");
                 service.Endpoint.Address = new EndpointAddress("http://127.0.0.1:" + port + "/");
 
