@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using ValsaLix.Model.Commands;
 using ValsaLix.Model.Document;
 using ValsaLix.NewRecordingStudio;
 using ValsaLix.NewRecordingStudio.View;
@@ -20,6 +21,7 @@ namespace ValsaLix.View
     {
         private readonly MainWindowViewModel viewModel;
         private Project project;
+        private CommandBuffer commandBuffer;
         private bool refreshingSlides;
         private bool closeHandled;
 
@@ -75,7 +77,31 @@ namespace ValsaLix.View
                 project.Maps.CollectionChanged += Maps_CollectionChanged;
             }
 
+            if (commandBuffer != null)
+            {
+                commandBuffer.Changed -= CommandBuffer_Changed;
+            }
+
+            commandBuffer = App.Current.CommandBuffer;
+            commandBuffer.Changed += CommandBuffer_Changed;
+
             SlideChanged();
+        }
+
+        /// <summary>
+        /// Typing and slider drags leave the panels showing what the slide holds; an undo or redo
+        /// of them does not, so the panels are built again.
+        /// </summary>
+        private void CommandBuffer_Changed(object sender, EventArgs e)
+        {
+            Map map = App.Current.GetSelectedMap();
+            var script = scriptTab.Content as SidebarScript;
+            var symbols = symbolsTab.Content as SidebarSymbols;
+            if (map != null && script != null && symbols != null &&
+                (script.scriptBox.Text != map.Script || symbols.symbolScale.Value != map.SymbolScale))
+            {
+                RebuildSidebar();
+            }
         }
 
         private void Maps_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
