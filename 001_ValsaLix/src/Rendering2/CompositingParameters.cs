@@ -17,12 +17,13 @@ namespace ValsaLix.Rendering2
         public System.Windows.Media.Color KeyColor { get; set; }
 
         /// <summary>
-        /// The key distance below which a camera pixel is fully transparent (the tolerance).
+        /// The key distance from which a camera pixel stays opaque (the tolerance).
         /// </summary>
         public double ForegroundLimit { get; set; }
 
         /// <summary>
-        /// The width of the soft edge above ForegroundLimit (the smoothness).
+        /// The key distance below which a camera pixel is fully transparent (the smoothness);
+        /// between the two limits it fades.
         /// </summary>
         public double BackgroundLimit { get; set; }
     }
