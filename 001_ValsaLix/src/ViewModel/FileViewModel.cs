@@ -199,14 +199,16 @@ namespace ValsaLix.ViewModel
         private void OpenRecent(object param)
         {
             OpenRecentEventArgs param2 = param as OpenRecentEventArgs;
+            // Taken before the prompt: saving there puts the saved file first in FileMru.
+            string fileName = App.Current.FileMru[param2.Index];
 
             if (PromptForSaveIfNeeded())
             {
                 // If a recent entry fails to load, it is removed from the list, so a moved or
                 // deleted file stops showing up.
-                if (!SafeLoad(App.Current.FileMru[param2.Index]))
+                if (!SafeLoad(fileName))
                 {
-                    App.Current.FileMru.Remove(App.Current.FileMru[param2.Index]);
+                    App.Current.FileMru.Remove(fileName);
                 }
             }
         }
@@ -235,21 +237,18 @@ namespace ValsaLix.ViewModel
         }
 
         /// <summary>
-        /// Saves to the current file name if there is one; otherwise asks for a path. Returns false
-        /// only when the user dismisses that dialog, so a save that fails after a path is known
-        /// still returns true.
+        /// Saves to the current file name if there is one; otherwise asks for a path. Returns true
+        /// only when the project was saved: dismissing that dialog or a failed save returns false.
         /// </summary>
         public bool DoSave()
         {
             if (App.Current.FileName != null)
             {
-                SafeSave(App.Current.FileName);
-                return true;
+                return SafeSave(App.Current.FileName);
             }
             else if (sfd.ShowDialog() == true)
             {
-                SafeSave(sfd.FileName);
-                return true;
+                return SafeSave(sfd.FileName);
             }
 
             return false;
@@ -258,8 +257,8 @@ namespace ValsaLix.ViewModel
 
         /// <summary>
         /// Returns true when the caller may go on. That happens when nothing is unsaved, the user
-        /// chooses not to save, or a save was attempted. Cancelling, or dismissing the save dialog,
-        /// returns false.
+        /// chooses not to save, or the save succeeded. Cancelling, dismissing the save dialog, or a
+        /// failed save returns false.
         /// </summary>
         private bool PromptForSaveIfNeeded()
         {
@@ -328,14 +327,15 @@ namespace ValsaLix.ViewModel
         }
 
         /// <summary>
-        /// Same error mapping as SafeLoad, without a FormatException case, and the caller is not
-        /// told about failures.
+        /// Same error mapping as SafeLoad, without a FormatException case: returns true on success,
+        /// false after showing the message of a failure.
         /// </summary>
-        private void SafeSave(string filename)
+        private bool SafeSave(string filename)
         {
             try
             {
                 App.Current.Save(filename);
+                return true;
             }
             catch (FileNotFoundException)
             {
@@ -358,6 +358,7 @@ namespace ValsaLix.ViewModel
                 ProjectDialogBoxes.ShowFileError(filename);
             }
 
+            return false;
         }
 
     

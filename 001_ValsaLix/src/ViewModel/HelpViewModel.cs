@@ -86,7 +86,7 @@ namespace ValsaLix.ViewModel
 
 
         /// <summary>
-        /// Opens Manual.pdf, a relative path, with the shell's default handler. If the file is
+        /// Opens Manual.pdf in the program's folder with the shell's default handler. If the file is
         /// missing or no PDF handler is registered, the Win32Exception is swallowed and nothing is
         /// shown.
         /// </summary>
@@ -94,7 +94,8 @@ namespace ValsaLix.ViewModel
         {
             try
             {
-                Process.Start("Manual.pdf");
+                Process.Start(System.IO.Path.Combine(
+                    System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "Manual.pdf"));
             }
             catch (Win32Exception)
             {

@@ -51,6 +51,7 @@ namespace ValsaLix.ViewModel
 
             resourceManager = new ResourceManager("ValsaLix.View.StringTable", Assembly.GetExecutingAssembly());
             app.ProjectChanged += new EventHandler<ProjectChangeEventArgs>(app_ProjectChanged);
+            app.SelectedSlideChanged += (s, e) => OnPropertyChanged("EditorVisibility");
             // Called once by hand so the project already loaded when this runs gets the same
             // hookup and selection as one loaded later.
             app_ProjectChanged(this, new ProjectChangeEventArgs(null, app.Project));
