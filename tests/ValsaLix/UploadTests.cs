@@ -33,50 +33,57 @@ namespace Tests.ValsaLix
             Directory.Delete(folder, true);
         }
 
-        private double[] Upload(string title, bool cancelMidway = false)
+        private readonly List<double> progress = new List<double>();
+        private readonly ManualResetEventSlim stored = new ManualResetEventSlim();
+        private readonly CancellationTokenSource lifetime = new CancellationTokenSource();
+
+        /// <summary>
+        /// Returns once the video is created; the worker then reports straight away, without
+        /// xunit's synchronization context, and sets stored at 1.
+        /// </summary>
+        private void Upload(string title, bool cancelMidway = false)
         {
-            // Progress is reported straight away, without xunit's synchronization context.
-            var progress = new List<double>();
-            var lifetime = new CancellationTokenSource();
             SynchronizationContext context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 ICPWinYoutubeUpload.Upload(video, title, "Sun & rain = 50/50", "weather", lifetime.Token, p =>
                 {
-                    progress.Add(p);
+                    lock (progress)
+                        progress.Add(p);
                     if (cancelMidway && p > 0)
                         lifetime.Cancel();
+                    if (p >= 1)
+                        stored.Set();
                 });
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(context);
             }
-            return progress.ToArray();
         }
 
         [Fact]
         public void UploadsTheFileWholeWithItsTitleAndDescription()
         {
-            string stored = Path.Combine(folder, "service");
-            using (var server = new VideoUploadServer(port, stored))
+            string folderOfService = Path.Combine(folder, "service");
+            using (var server = new VideoUploadServer(port, folderOfService))
             {
                 server.Start();
-                double[] progress = Upload("Sää huomenna");
+                Upload("Sää huomenna");
 
+                Assert.True(stored.Wait(30000));
                 Assert.Equal(0, progress.First());
-                Assert.Equal(1, progress.Last());
                 Assert.Equal(progress.OrderBy(p => p), progress);
             }
-            XElement metadata = XElement.Load(Path.Combine(stored, "1", "video.xml"));
+            XElement metadata = XElement.Load(Path.Combine(folderOfService, "1", "video.xml"));
             Assert.Equal("Sää huomenna", (string)metadata.Element("title"));
             Assert.Equal("Sun & rain = 50/50", (string)metadata.Element("description"));
-            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(stored, "1", "Weather.wmv")));
+            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folderOfService, "1", "Weather.wmv")));
         }
 
         [Fact]
-        public void AFailingUploadThrowsApplicationException()
+        public void AFailingUploadThrowsApplicationExceptionBeforeAnyProgress()
         {
             // Nobody listening.
             Assert.Throws<ApplicationException>(() => Upload("Weather"));
@@ -86,20 +93,23 @@ namespace Tests.ValsaLix
                 // The service refuses a video without a title.
                 Assert.Throws<ApplicationException>(() => Upload(""));
             }
+            Assert.Empty(progress);
         }
 
         [Fact]
         public void CancellingStopsTheUpload()
         {
-            string stored = Path.Combine(folder, "service");
-            using (var server = new VideoUploadServer(port, stored))
+            string folderOfService = Path.Combine(folder, "service");
+            using (var server = new VideoUploadServer(port, folderOfService))
             {
                 server.Start();
-                double[] progress = Upload("Weather", cancelMidway: true);
+                Upload("Weather", cancelMidway: true);
 
-                Assert.DoesNotContain(1.0, progress);
+                // Uncancelled, the file is stored well within this time.
+                Assert.False(stored.Wait(3000));
+                Assert.True(lifetime.IsCancellationRequested);
             }
-            Assert.False(File.Exists(Path.Combine(stored, "1", "Weather.wmv")));
+            Assert.False(File.Exists(Path.Combine(folderOfService, "1", "Weather.wmv")));
         }
     }
 }

@@ -121,6 +121,8 @@ namespace ValsaLix.Rendering2
                 // Shrinking by 2 leaves a 2-pixel black border around the camera image.
                 pipRect.Inflate(-2f, -2f);
                 rt.DrawImage(cameraBitmap, pipRect, 0f, 1f, null);
+
+                overlayRenderer.RenderOverlays(frame, rt);
                 return;
             }
 

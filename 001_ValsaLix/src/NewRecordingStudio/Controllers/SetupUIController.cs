@@ -72,6 +72,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
             setup.autocue.Play(true, false);
 
             var compositingModeSubscription = new CancellationTokenSource();
+            lifetime.Register(() => compositingModeSubscription.Cancel());
             // Remembers the last main mode so the sub-mode combo is only rebuilt when the mode
             // type changes, not on every sub-mode or corner change.
             CompositingMode? lastMode = null;
@@ -86,8 +87,8 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                 {
                     // Mode has changed
                     lastMode = value.Type;
-                    // Drops the model-to-combo subscription of the previous mode so it stops
-                    // writing split or corner values into a combo that now lists other items.
+                    // Drops the previous mode's subscriptions between the model and the combo so
+                    // they stop writing split or corner values where the other mode's belong.
                     compositingModeSubscription.Cancel();
                     compositingModeSubscription = new CancellationTokenSource();
                     setup.compositingModeSub.Items.Clear();
@@ -111,9 +112,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                                 setup.compositingModeSub.SelectedValue = x.SplitScreenMode;
                             }
                         });
-                        // This listener lives for the whole screen lifetime, not the mode's, so
-                        // each switch back to split screen adds another one.
-                        BindingListener.Listen(lifetime, setup.compositingModeSub, Selector.SelectedItemProperty, (SplitScreenMode subValue) =>
+                        BindingListener.Listen(compositingModeSubscription.Token, setup.compositingModeSub, Selector.SelectedItemProperty, (SplitScreenMode subValue) =>
                         {
                             // Keeps the current type and corner and replaces only the split side.
                             model.compositingMode.Value = new RecordingCompositingMode
@@ -138,7 +137,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                                 setup.compositingModeSub.SelectedValue = x.PipCorner;
                             }
                         });
-                        BindingListener.Listen(lifetime, setup.compositingModeSub, Selector.SelectedItemProperty, (PipCorner subValue) =>
+                        BindingListener.Listen(compositingModeSubscription.Token, setup.compositingModeSub, Selector.SelectedItemProperty, (PipCorner subValue) =>
                         {
                             // Keeps the current type and split side and replaces only the corner.
                             model.compositingMode.Value = new RecordingCompositingMode
