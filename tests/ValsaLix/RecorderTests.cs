@@ -143,11 +143,30 @@ namespace Tests.ValsaLix
         [Fact]
         public void WritesNothingWithoutBothVideoAndAudio()
         {
+            var frame = Media.Frame(1);
             using (var recorder = new Recorder2(RecorderMode.AudioAndVideo, file))
             {
-                recorder.AppendVideoFrame(Media.Frame(1), TimeSpan.Zero);
+                recorder.AppendVideoFrame(frame, TimeSpan.Zero);
+                frame.Release();
             }
             Assert.False(File.Exists(file));
+            // The queue's reference went with the recorder.
+            Assert.Equal(IntPtr.Zero, frame.Value.Data);
+        }
+
+        [Fact]
+        public void VideoOnlyReleasesTheAudioQueuedBeforeTheFirstFrame()
+        {
+            var audio = Media.Audio(10);
+            using (var recorder = new Recorder2(RecorderMode.VideoOnly, file))
+            {
+                recorder.AppendAudioSample(audio);
+                audio.Release();
+                recorder.AppendVideoFrame(Media.Frame(1), TimeSpan.Zero);
+                Assert.Equal(IntPtr.Zero, audio.Value.Data);
+            }
+
+            AssertSample(ReadSamples().Single(), VideoStream, 0, CleanPoint, 1);
         }
 
         [Fact]

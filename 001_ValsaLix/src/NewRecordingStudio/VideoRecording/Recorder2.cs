@@ -38,7 +38,8 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
         }
 
         /// <summary>
-        /// The file is ended only if an encoder was ever created; otherwise nothing is written.
+        /// The file is ended only if an encoder was ever created; otherwise nothing is written and
+        /// the queued frames and buffers are released.
         /// </summary>
         public void Dispose()
         {
@@ -47,6 +48,12 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
                 WmvEncoding.End(encoderState);
                 this.encoderState = null;
             }
+            foreach (var entry in this.videoFrames)
+                entry.Item2.Release();
+            this.videoFrames.Clear();
+            foreach (var buffer in this.audioBuffers)
+                buffer.Release();
+            this.audioBuffers.Clear();
         }
 
         /// <summary>
@@ -102,7 +109,12 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
                         buffer.Release();
                     }
                 }
-                // In video-only mode, queued audio is discarded.
+                else
+                {
+                    // In video-only mode, queued audio is discarded.
+                    foreach (var buffer in this.audioBuffers)
+                        buffer.Release();
+                }
                 this.audioBuffers.Clear();
             }
         }
