@@ -99,15 +99,16 @@ namespace SendErrorReport
 
         private void InternalThread()
         {
-            //Calculate total bytes to send
-            this.totalBytes = this.attachments.Sum(x => GetFileSize(x.SourceFile));
-            // Progress is measured against all attachments together, so it rises from 0 to 1 once
-            // for the whole report.
-            this.totalBytesSent = 0;
-
             SubmitErrorReportSoapClient service = null;
             try
             {
+                // Inside the try, so a missing or locked attachment is reported through Error.
+                //Calculate total bytes to send
+                this.totalBytes = this.attachments.Sum(x => GetFileSize(x.SourceFile));
+                // Progress is measured against all attachments together, so it rises from 0 to 1 once
+                // for the whole report.
+                this.totalBytesSent = 0;
+
                 service = new SubmitErrorReportSoapClient("SubmitErrorReportSoap");
                 // An unchecked cast, so thread IDs above int.MaxValue arrive as negative numbers.
                 int reportID = service.CreateErrorReport(this.appName,
@@ -121,6 +122,7 @@ namespace SendErrorReport
                 {
                     this.SendAttachment(service, reportID, attachment.Name, attachment.SourceFile);
                 }
+                service.Close();
 
                 // Raised only after every attachment has been uploaded.
                 OnComplete(reportID);
@@ -129,6 +131,8 @@ namespace SendErrorReport
             {
                 // The first failure stops the upload. Any remaining attachments are not sent, and
                 // the report already created on the service stays there.
+                if (service != null)
+                    service.Abort();
                 OnError(ex);
             }
         }
