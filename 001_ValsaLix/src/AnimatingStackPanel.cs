@@ -67,6 +67,7 @@ namespace ValsaLix
             this.PreviewMouseDown += AnimatingStackPanel_PreviewMouseDown;
             this.PreviewMouseUp += AnimatingStackPanel_PreviewMouseUp;
             this.PreviewMouseMove += AnimatingStackPanel_PreviewMouseMove;
+            this.LostMouseCapture += AnimatingStackPanel_LostMouseCapture;
 
             placeholder.BorderThickness = new Thickness(3);
             placeholder.BorderBrush = new SolidColorBrush(Colors.Red);
@@ -192,8 +193,8 @@ namespace ValsaLix
             if (element is FrameworkElement)
             {
                 frameworkElement = element as FrameworkElement;
-                oldWidth = frameworkElement.ActualWidth;
-                oldHeight = frameworkElement.ActualHeight;
+                oldWidth = frameworkElement.Width;
+                oldHeight = frameworkElement.Height;
                 frameworkElement.Width = intWidth;
                 frameworkElement.Height = intHeight;
             }
@@ -221,8 +222,7 @@ namespace ValsaLix
 
             if (frameworkElement != null)
             {
-                // This sets explicit Width and Height to the earlier actual size rather than
-                // clearing them.
+                // Restores the earlier Width and Height, NaN (sized by the panel) when unset.
                 frameworkElement.Width = oldWidth;
                 frameworkElement.Height = oldHeight;
             }
@@ -268,10 +268,27 @@ namespace ValsaLix
             }
         }
 
+        /// <summary>
+        /// A drag whose capture is taken away, e.g. by switching applications, ends where the
+        /// placeholder stands, so the dragged child is not lost.
+        /// </summary>
+        private void AnimatingStackPanel_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            EndDrag();
+        }
+
         private void AnimatingStackPanel_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (draggingState == DraggingState.Clicked)
             {
+                // A release outside the panel is not seen here, so a click whose button is no
+                // longer held is over.
+                if (e.LeftButton != MouseButtonState.Pressed)
+                {
+                    draggingState = DraggingState.None;
+                    return;
+                }
+
                 var pos = e.GetPosition(this);
                 var deltaX = pos.X - clickPos.X;
                 var deltaY = pos.Y - clickPos.Y;

@@ -40,6 +40,10 @@ namespace ValsaLix
             // DestroyIcon() on our own!
 
             var unmanagedIconHandle = new IconHandle(NativeMethods.CreateIconIndirect(ref iconInfo));
+            // CreateIconIndirect copies both bitmaps, so ours are freed here.
+            NativeMethods.DeleteObject(iconInfo.hbmColor);
+            NativeMethods.DeleteObject(iconInfo.hbmMask);
+            bitmap.Dispose();
 
             return CursorInteropHelper.Create(unmanagedIconHandle);
         }
@@ -64,6 +68,9 @@ namespace ValsaLix
         {
             [DllImport("user32.dll")]
             public static extern IntPtr CreateIconIndirect(ref IconInfo icon);
+
+            [DllImport("gdi32.dll")]
+            public static extern bool DeleteObject(IntPtr hObject);
         }
     }
 }

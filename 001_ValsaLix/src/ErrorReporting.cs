@@ -130,6 +130,7 @@ namespace ValsaLix
             // Blocks until the helper exits, so this process stays alive while the helper works
             // with its process and thread ids.
             p.WaitForExit();
+            p.Dispose();
         }
 
     }

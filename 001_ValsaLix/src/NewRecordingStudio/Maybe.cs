@@ -54,17 +54,20 @@ namespace ValsaLix.NewRecordingStudio
             // All empty values hash alike, which matches Equals treating two empties as equal.
             if (!hasValue)
                 return hasValue.GetHashCode();
-            return hasValue.GetHashCode() ^ value.GetHashCode();
+            return hasValue.GetHashCode() ^ (value == null ? 0 : value.GetHashCode());
         }
 
         public override bool Equals(Object obj)
         {
             // A bare T is also accepted, so Some(5).Equals(5) is true and Empty never equals a T.
+            // Null equals nothing.
+            if (obj == null)
+                return false;
             if (obj.GetType().Equals(typeof(T)))
             {
                 if (this.hasValue)
                 {
-                    return this.value.Equals(obj);
+                    return Object.Equals(this.value, obj);
                 }
                 return false;
             }
@@ -80,7 +83,7 @@ namespace ValsaLix.NewRecordingStudio
 
                 if (this.hasValue && other.hasValue)
                 {
-                    return this.value.Equals(other.value);
+                    return Object.Equals(this.value, other.value);
                 }
             }
 

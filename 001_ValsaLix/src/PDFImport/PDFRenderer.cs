@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
+using ValsaLix.View;
 
 using Apitron.PDF.Rasterizer;
 using Apitron.PDF.Rasterizer.Configuration;
@@ -23,8 +24,14 @@ namespace ValsaLix.PDFImport
 
             BackgroundWorker worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;
-            // Runs whether all pages finished, the work was cancelled, or an exception stopped it.
-            worker.RunWorkerCompleted += (s, e) => completed();
+            // Runs whether all pages finished, the work was cancelled, or an exception stopped it;
+            // an exception is then shown as a file error.
+            worker.RunWorkerCompleted += (s, e) =>
+            {
+                completed();
+                if (e.Error != null)
+                    ProjectDialogBoxes.ShowFileError(path);
+            };
 
             cancellation.Register(() => worker.CancelAsync());
 

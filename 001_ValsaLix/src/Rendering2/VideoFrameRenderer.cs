@@ -48,8 +48,9 @@ namespace ValsaLix.Rendering2
             rt = SizeHelpers.EnsureRenderTargetSize(factory, rt, frame.outputWidth, frame.outputHeight);
             cameraBitmap = SizeHelpers.EnsureBitmapSize(factory, cameraBitmap, frame.inputWidth, frame.inputHeight, ImageFormat.Bgra32);
             // The input is 4 bytes per pixel: 640x480 gives 1,228,800 bytes with a row stride of
-            // 2560.
-            cameraBitmap.SetData(new DataBuffer(frame.sourceFrame, frame.inputWidth * frame.inputHeight * 4), frame.inputWidth * 4, frame.flipInput);
+            // 2560. With no camera input there is nothing to upload.
+            if (frame.sourceFrame != IntPtr.Zero)
+                cameraBitmap.SetData(new DataBuffer(frame.sourceFrame, frame.inputWidth * frame.inputHeight * 4), frame.inputWidth * 4, frame.flipInput);
 
             rt.BeginDraw();
             DoRender(frame);

@@ -166,9 +166,9 @@ namespace ValsaLix.View
 
     public Point ImagePointToView(Point point)
     {
-      // This rotates by the view angle only, not frame.Angle, about the centre of the unscaled
-      // source, before scaling to view units.
-      RotateTransform rotXf = new RotateTransform(angle, image.Source.Width / 2, image.Source.Height / 2);
+      // This rotates by the view angle plus frame.Angle, as UpdateAngle draws the image, about the
+      // centre of the unscaled source, before scaling to view units.
+      RotateTransform rotXf = new RotateTransform(angle + frame.Angle, image.Source.Width / 2, image.Source.Height / 2);
 
       point = rotXf.Transform(point);
 

@@ -170,8 +170,9 @@ namespace ValsaLix.ViewModel
                 ? dropInfo.InsertIndex - 1
                 : dropInfo.InsertIndex;
 
-            project.Maps.Remove(data.Map);
-            project.Maps.Insert(newIndex, data.Map);
+            // One Move, not a Remove and an Insert: a removal would queue Maps_CollectionChanged's
+            // deferred selection fix, which would later overwrite the selection set below.
+            project.Maps.Move(oldIndex, newIndex);
             app.SelectedSlideIndex = newIndex;
         }
         #endregion

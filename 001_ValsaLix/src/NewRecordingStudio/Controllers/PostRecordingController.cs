@@ -87,8 +87,9 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                             }
                         });
                     }
-                    catch (ApplicationException)
+                    catch (ApplicationException ex)
                     {
+                        MessageBox.Show(ex.Message, "Upload");
                     }
                 }));
         }

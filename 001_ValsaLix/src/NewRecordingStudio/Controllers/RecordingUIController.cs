@@ -57,7 +57,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                 x => { if (x) state.stopRecording.OnNext(Unit.Value); });
 
             // Notify when the recording screen is clicked
-            EventListener.Listen(recording.splitterGrid, "MouseDown",
+            EventListener.Listen(lifetime, recording.splitterGrid, "MouseDown",
                 new System.Windows.Input.MouseButtonEventHandler((s, e) => {
                     // Any mouse press on the grid counts, whatever the button or position.
                     state.recordingScreenClicked.OnNext(Unit.Value);

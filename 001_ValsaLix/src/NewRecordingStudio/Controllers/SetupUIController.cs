@@ -157,7 +157,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
 
             Observing.Subscribe2(lifetime, model.availableCameras.CurrentAndFuture, model.selectedCamera.FromNow,
                 (cameras, selection) => setup.cameraCombo.SetState(cameras, selection));
-            BindingListener.Listen(setup.cameraCombo, Selector.SelectedItemProperty,
+            BindingListener.Listen(lifetime, setup.cameraCombo, Selector.SelectedItemProperty,
                 (UICollectionItem<int, string> item) =>
                 {
                     // A cleared selection maps to Empty rather than to camera index zero.

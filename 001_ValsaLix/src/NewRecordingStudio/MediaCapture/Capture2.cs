@@ -81,8 +81,8 @@ namespace ValsaLix.NewRecordingStudio.MediaCapture
             Action<Tuple<RefCounted<VideoFrame>, TimeSpan>> onFrame)
         {
             // Shared by the capture callback and the dispatcher. It is guarded by locking on the
-            // queue itself.
-            var buffer = new Queue<VideoFrame>();
+            // queue itself. Each frame is queued with its own timestamp.
+            var buffer = new Queue<Tuple<VideoFrame, TimeSpan>>();
             DateTime firstFrame = DateTime.UtcNow;
             bool hasSetFirstFrame = false;
 
@@ -105,13 +105,13 @@ namespace ValsaLix.NewRecordingStudio.MediaCapture
                 // duration of the callback.
                 lock (buffer)
                 {
-                    buffer.Enqueue(BufferBuilders.MakeVideoFrame(frame));
+                    buffer.Enqueue(new Tuple<VideoFrame, TimeSpan>(BufferBuilders.MakeVideoFrame(frame), frameTimestamp));
                     // Drops the oldest frames so at most bufferSize remain. A bufferSize of 0
                     // drops every frame, so nothing is delivered.
                     while (buffer.Count > bufferSize)
                     {
                         var old = buffer.Dequeue();
-                        old.Dispose();
+                        old.Item1.Dispose();
                     }
                 }
 
@@ -119,6 +119,7 @@ namespace ValsaLix.NewRecordingStudio.MediaCapture
                 dispatcher.BeginInvoke((Action)(() =>
                 {
                     RefCounted<VideoFrame> front = null;
+                    TimeSpan frontTimestamp = TimeSpan.Zero;
 
                     lock (buffer)
                     {
@@ -126,13 +127,15 @@ namespace ValsaLix.NewRecordingStudio.MediaCapture
                         {
                             // Ownership passes to the RefCounted wrapper given to onFrame.
                             // Background priority lets input and rendering run first.
-                            front = buffer.Dequeue().RefCount();
+                            var entry = buffer.Dequeue();
+                            front = entry.Item1.RefCount();
+                            frontTimestamp = entry.Item2;
                         }
                     }
 
                     if (front != null)
                     {
-                        onFrame(new Tuple<RefCounted<VideoFrame>, TimeSpan>(front, frameTimestamp));
+                        onFrame(new Tuple<RefCounted<VideoFrame>, TimeSpan>(front, frontTimestamp));
                     }
                 }), DispatcherPriority.Background);
 
@@ -159,7 +162,7 @@ namespace ValsaLix.NewRecordingStudio.MediaCapture
 
                 foreach (var itm in buffer)
                 {
-                    itm.Dispose();
+                    itm.Item1.Dispose();
                 }
 
                 buffer.Clear();

@@ -99,7 +99,7 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
             videoInfo.TargetRect = new System.Drawing.Rectangle(0, 0, width, height);
             // Uses the positive height: 640 x 480 at 24 bits gives 921,600 bytes per frame.
             videoInfo.BmiHeader.ImageSize = (width * (height * videoInfo.BmiHeader.BitCount)) / 8; // From FFDShow
-            videoInfo.BitRate = videoInfo.BmiHeader.ImageSize*fps;
+            videoInfo.BitRate = videoInfo.BmiHeader.ImageSize * 8 * fps;
             videoInfo.BitErrorRate = 0;
             // In 100 ns units: 30 fps gives 333,333. An fps of 0 throws DivideByZeroException.
             videoInfo.AvgTimePerFrame = 10000000 / fps;

@@ -61,12 +61,13 @@ namespace ValsaLix.NewRecordingStudio.View
             {
                 BeginTick();
             }
-            else if (Complete != null)
+            else
             {
                 // The timer stops before Complete is raised, so a handler that calls Start again
                 // keeps its timer running.
                 countdownTimer.IsEnabled = false;
-                Complete(this, null);
+                if (Complete != null)
+                    Complete(this, null);
             }
         }
     }
