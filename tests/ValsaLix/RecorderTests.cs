@@ -155,7 +155,7 @@ namespace Tests.ValsaLix
         }
 
         [Fact]
-        public void VideoOnlyReleasesTheAudioQueuedBeforeTheFirstFrame()
+        public void VideoOnlyDiscardsAudioAndReleasesWhatItQueued()
         {
             var audio = Media.Audio(10);
             using (var recorder = new Recorder2(RecorderMode.VideoOnly, file))
@@ -164,6 +164,8 @@ namespace Tests.ValsaLix
                 audio.Release();
                 recorder.AppendVideoFrame(Media.Frame(1), TimeSpan.Zero);
                 Assert.Equal(IntPtr.Zero, audio.Value.Data);
+                // The file has no audio stream to write to.
+                recorder.AppendAudioSample(Media.Audio(11));
             }
 
             AssertSample(ReadSamples().Single(), VideoStream, 0, CleanPoint, 1);

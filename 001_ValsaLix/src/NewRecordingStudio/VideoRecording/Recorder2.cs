@@ -143,7 +143,8 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
                 audioBuffers.Enqueue(buffer);
                 InitIfPossible();
             }
-            else
+            // In video-only mode the file has no audio stream, so audio is not written.
+            else if (this.mode == RecorderMode.AudioAndVideo)
             {
                 WriteAudioSample(this.encoderState, buffer.Value);
             }
