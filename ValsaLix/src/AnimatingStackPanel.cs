@@ -126,8 +126,8 @@ namespace ValsaLix
             // The rendered element becomes the cursor image, since the element itself is no longer
             // in the visual tree.
             var bitmapSource = RenderElement(element, width, height);
-            var cusor = CursorBuilder.FromBitmap(DrawingUtil.ToBitmap(bitmapSource));
-            Application.Current.MainWindow.Cursor = cusor;
+            var cursor = CursorBuilder.FromBitmap(DrawingUtil.ToBitmap(bitmapSource));
+            Application.Current.MainWindow.Cursor = cursor;
             
             // Make room for the dragged object
             this.InvalidateMeasure();

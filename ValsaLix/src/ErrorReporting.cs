@@ -57,13 +57,13 @@ namespace ValsaLix
         }
 
         static void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e) {
-            DumpExcption(e.Exception);
+            DumpException(e.Exception);
         }
 
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e) {
             // ExceptionObject need not be an Exception; other objects are not reported.
             if (e.ExceptionObject is Exception) {
-                DumpExcption((Exception)e.ExceptionObject);
+                DumpException((Exception)e.ExceptionObject);
             }
         }
 
@@ -94,7 +94,7 @@ namespace ValsaLix
             SendReport(false, 0);
         }
 
-        static void DumpExcption(Exception e) {
+        static void DumpException(Exception e) {
             // The exception is logged first so the log file passed to the helper already contains
             // it.
             _logException(e);

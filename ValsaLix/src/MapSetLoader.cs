@@ -17,9 +17,9 @@ namespace ValsaLix
 	{
 		public static void LoadMaps(Stream stream, MapLibrary mapLibrary) {
 			ZipFile package = ZipFile.Read(stream);
-			Stream maskimageStream = ZipHelper.GetStream(package, "mapset.xml");
+			Stream mapSetStream = ZipHelper.GetStream(package, "mapset.xml");
 			var doc = new System.Xml.XmlDocument();
-			doc.Load(maskimageStream);
+			doc.Load(mapSetStream);
 			var root = doc["MapSet"];
 			if (root == null) {
 				throw new FileFormatException("Root element must be MapSet");
@@ -47,8 +47,8 @@ namespace ValsaLix
 			}
 			Rect criticalRegionRect = new Rect(doubles[0], doubles[1], doubles[2], doubles[3]);
 
-			BitmapSource image1 = LoadImage(image, package);
-			var backdrop = new MapBackdrop(image1, criticalRegionRect, displayName, false);
+			BitmapSource bitmap = LoadImage(image, package);
+			var backdrop = new MapBackdrop(bitmap, criticalRegionRect, displayName, false);
 			backdrop.Category = category;
 			mapLibrary.Backdrops.Add(id, backdrop);
 		}

@@ -301,9 +301,9 @@ namespace ValsaLix.View
     {
 
       //Get list of symbols associated to the category selectected
-      List<Model.Document.Symbol> test = App.Current.SymbolLibrary.Categories[category].Symbols.ToList();
+      List<Model.Document.Symbol> symbols = App.Current.SymbolLibrary.Categories[category].Symbols.ToList();
       symbolsPanel.symbolPalette.Items.Clear();
-      test.ForEach(x =>
+      symbols.ForEach(x =>
       {
         var element = CreatePaletteSymbolControl(x);
         symbolsPanel.symbolPalette.Items.Add(element);

@@ -198,9 +198,9 @@ namespace ValsaLix.ViewModel
         /// </summary>
         private void OpenRecent(object param)
         {
-            OpenRecentEventArgs param2 = param as OpenRecentEventArgs;
+            OpenRecentEventArgs recentArgs = param as OpenRecentEventArgs;
             // Taken before the prompt: saving there puts the saved file first in FileMru.
-            string fileName = App.Current.FileMru[param2.Index];
+            string fileName = App.Current.FileMru[recentArgs.Index];
 
             if (PromptForSaveIfNeeded())
             {

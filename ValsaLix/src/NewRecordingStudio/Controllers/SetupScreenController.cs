@@ -239,9 +239,9 @@ namespace ValsaLix.NewRecordingStudio.Controllers
             CompositingParameters compositingParams = CompositingParamsBuilder.GetCompositingParams(recordingState);
 
             // Three bytes per pixel, e.g. 640x480 gives 921,600 bytes.
-            int alGenned = outputWidth * outputHeight * 3;
+            int finalFrameSize = outputWidth * outputHeight * 3;
             // Outputs top-down data for easy preview rendering with WPF and OpenGL (that will flip it to bottom-up while compositing into a framebuffer)
-            var finalFrame = new MediaCapture.VideoFrame(outputWidth, outputHeight, alGenned, false).RefCount();
+            var finalFrame = new MediaCapture.VideoFrame(outputWidth, outputHeight, finalFrameSize, false).RefCount();
             ValsaLix.App.Current.RenderFrame(finalFrame.Value, frame, frame.NeedsVerticalFlip, currentMap, TickCount.AsNonNegative,
                 curProject, compositingParams, () => callback(finalFrame));
         }

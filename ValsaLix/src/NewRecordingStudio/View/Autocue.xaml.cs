@@ -445,11 +445,11 @@ namespace ValsaLix.NewRecordingStudio.View
 
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var baseFontSize = FixedTextWidth;
+            var baseWidth = FixedTextWidth;
             var comboWidth = (overlayGrid.ActualWidth - (scriptStack.Margin.Left + scriptStack.Margin.Right));
             // Text is laid out at a fixed width of 200 and scaled to fill; a width of 600 gives
             // ratio 3.
-            var ratio = comboWidth / baseFontSize;
+            var ratio = comboWidth / baseWidth;
 
             scriptStack.Width = FixedTextWidth;
 
