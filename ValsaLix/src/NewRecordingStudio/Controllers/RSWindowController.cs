@@ -99,7 +99,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
             screen.countdown.Visibility = System.Windows.Visibility.Visible;
             // Five-second countdown before recording; it hides itself when done but the recording
             // controller is built straight away.
-            screen.countdown.Start(5);
+            screen.countdown.Start(RecordingStudioMain.CountdownDuration);
             screen.countdown.Complete += (s, e) => { screen.countdown.Visibility = System.Windows.Visibility.Hidden; };
             new RecordingUIController(lifetime, recordingModel, screen);
             var recordingController = RecordingScreenController.Build(recordingModel, capture);

@@ -34,7 +34,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
             // at t records from t+5s. The time is compared against UtcNow, so it must be stored in
             // UTC.
             return System.DateTime.UtcNow >=
-                recordingState.timeOfRecordingTransition.GetValue().Value + TimeSpan.FromSeconds(5);
+                recordingState.timeOfRecordingTransition.GetValue().Value + TimeSpan.FromSeconds(RecordingStudioMain.CountdownDuration);
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                 {
                     // Frames arrive on the dispatcher of the thread that ran Build.
                     feedSub = capture.ObserveVideoStream(
-                        camera.Value, format.Value, framerate.Value, 8,
+                        camera.Value, format.Value, framerate.Value, RecordingStudioMain.CaptureBufferSize,
                         Dispatcher.CurrentDispatcher,
                         (frameInfo) =>
                     {

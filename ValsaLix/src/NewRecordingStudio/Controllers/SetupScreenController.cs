@@ -178,7 +178,7 @@ namespace ValsaLix.NewRecordingStudio.Controllers
                     }
                     // The feed stays off until camera, format and frame rate are all chosen.
                     if (camera.HasValue && format.HasValue && framerate.HasValue) {
-                        feedSub = capture.ObserveVideoStream(camera.Value, format.Value, framerate.Value, 8,
+                        feedSub = capture.ObserveVideoStream(camera.Value, format.Value, framerate.Value, RecordingStudioMain.CaptureBufferSize,
                             Dispatcher.CurrentDispatcher, frameInfo => {
                             StateChange.SetPreviewFrame(recordingState, frameInfo.Item1);
                             RenderFrame(recordingState, frameInfo.Item1.Value, finalFrame => {
