@@ -41,8 +41,8 @@ namespace ValsaLix
         public static RectangleF ZoomToRect(SizeF size, RectangleF rect)
         {
             // Float version of ZoomToRect; same fitting, without rounding to whole pixels.
-            float size_ratio = size.Width / (float)size.Height;
-            float rect_ratio = rect.Width / (float)rect.Height;
+            float size_ratio = size.Width / size.Height;
+            float rect_ratio = rect.Width / rect.Height;
             RectangleF zoomed_rect = new RectangleF();
             if (size_ratio > rect_ratio)
             {
@@ -50,7 +50,7 @@ namespace ValsaLix
                 zoomed_rect.X = rect.X;
                 zoomed_rect.Width = rect.Width;
                 float ratio = rect_ratio / size_ratio;
-                zoomed_rect.Height = (float)(rect.Height * ratio);
+                zoomed_rect.Height = rect.Height * ratio;
                 zoomed_rect.Y = rect.Y + (rect.Height - zoomed_rect.Height) / 2;
             }
             else
@@ -59,7 +59,7 @@ namespace ValsaLix
                 zoomed_rect.Y = rect.Y;
                 zoomed_rect.Height = rect.Height;
                 float ratio = size_ratio / rect_ratio;
-                zoomed_rect.Width = (float)(rect.Width * ratio);
+                zoomed_rect.Width = rect.Width * ratio;
                 zoomed_rect.X = rect.X + (rect.Width - zoomed_rect.Width) / 2;
             }
 

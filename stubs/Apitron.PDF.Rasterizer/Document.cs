@@ -62,33 +62,25 @@ namespace Apitron.PDF.Rasterizer
         }
     }
 
-    /// <summary>
-    /// The size of a page in points (1/72 inch).
-    /// </summary>
-    public class PageInfo
-    {
-        internal PageInfo(double width, double height)
-        {
-            Width = width;
-            Height = height;
-        }
-
-        public double Width { get; private set; }
-
-        public double Height { get; private set; }
-    }
-
-    public class Page : PageInfo
+    public class Page
     {
         private readonly Document document;
         private readonly int index;
 
         internal Page(Document document, int index, double width, double height)
-            : base(width, height)
         {
             this.document = document;
             this.index = index;
+            Width = width;
+            Height = height;
         }
+
+        /// <summary>
+        /// The size of the page in points (1/72 inch).
+        /// </summary>
+        public double Width { get; private set; }
+
+        public double Height { get; private set; }
 
         /// <summary>
         /// Draws the page on white paper, stretched to width x height pixels. The last argument

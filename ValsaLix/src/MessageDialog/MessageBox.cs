@@ -63,9 +63,7 @@ namespace ValsaLix.MessageDialog
             // This blocks until the dialog closes, so Result is final when it is read.
             messageBox.ShowDialog();
 
-            int result = messageBox.Result;
-
-            return result;
+            return messageBox.Result;
         }
 
     }

@@ -71,11 +71,9 @@ namespace ValsaLix.PDFImport
 
         private static System.Drawing.Bitmap GenerateBitmapFromPage(Page page)
         {
-            PageInfo pageInfo = page;
             // Rendered at the page's own width and height, then scaled by DrawingUtil.
-            System.Drawing.Bitmap rendered = page.Render((int)pageInfo.Width, (int)pageInfo.Height, new RenderingSettings(), null);
-            System.Drawing.Bitmap scaled = DrawingUtil.ScaledBitmap(rendered);
-            return scaled;
+            System.Drawing.Bitmap rendered = page.Render((int)page.Width, (int)page.Height, new RenderingSettings(), null);
+            return DrawingUtil.ScaledBitmap(rendered);
         }
     }
 }

@@ -135,11 +135,11 @@ namespace ValsaLix.Rendering2
                 // The video gets the left third or the right third, and the slide gets the rest.
                 if (frame.compositingParams.SplitScreenMode == SplitScreenMode.VideoOnLeft)
                 {
-                    MakeSplitRects(0.33333334f, frame.outputWidth, frame.outputHeight, gap, out videoRect, out slideRect);
+                    MakeSplitRects(1f / 3, frame.outputWidth, frame.outputHeight, gap, out videoRect, out slideRect);
                 }
                 else
                 {
-                    MakeSplitRects(0.6666667f, frame.outputWidth, frame.outputHeight, gap, out slideRect, out videoRect);
+                    MakeSplitRects(2f / 3, frame.outputWidth, frame.outputHeight, gap, out slideRect, out videoRect);
                 }
 
                 rt.SetClippingRect(slideRect);

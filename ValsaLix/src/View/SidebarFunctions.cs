@@ -215,7 +215,7 @@ namespace ValsaLix.View
         App.Current.Project.ShowWatermark = false;
         App.Current.mediator.NotifyColleagues("WatermarkChanged", null);
       };
-      settings.watermarkImage.Source = (BitmapSource)App.Current.Project.WatermarkImage;
+      settings.watermarkImage.Source = App.Current.Project.WatermarkImage;
       settings.chooseWatermarkImage.Click += (s, e) =>
       {
         ChooseWaterMark(settings);
@@ -279,7 +279,7 @@ namespace ValsaLix.View
         // frame.
         var bs = decoder.Frames[0];
         App.Current.Project.WatermarkImage = bs;
-        settings.watermarkImage.Source = (BitmapSource)bs;
+        settings.watermarkImage.Source = bs;
         App.Current.mediator.NotifyColleagues("WatermarkChanged", null);
       }
     }

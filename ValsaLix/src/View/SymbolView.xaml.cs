@@ -108,7 +108,7 @@ namespace ValsaLix.View
 
     private void textBox_KeyDown(object sender, KeyEventArgs e)
     {
-      if (e.Key == Key.Return || e.Key == Key.Return)
+      if (e.Key == Key.Return)
         EndEdit(false);
       if (e.Key == Key.Escape)
         EndEdit(true);

@@ -62,8 +62,7 @@ namespace ValsaLix.ViewModel
 
                     if (newRegion != null)
                     {
-                        var backdrop = new MapBackdrop(bitmap, newRegion.Value, shortname, true);
-                        return backdrop;
+                        return new MapBackdrop(bitmap, newRegion.Value, shortname, true);
                     }
                 }
             }
@@ -120,7 +119,7 @@ namespace ValsaLix.ViewModel
             {
                 // Only the first byte of the tag value is read. The 16-bit value is little-endian
                 // in the usual layout, so the valid range 1 to 8 fits in that byte.
-                return (int)bitmap.GetPropertyItem(EXIF_ORIENTATION).Value[0];
+                return bitmap.GetPropertyItem(EXIF_ORIENTATION).Value[0];
             }
 
             return 1;

@@ -261,8 +261,7 @@ namespace ValsaLix.NewRecordingStudio.View
             // At 100 wpm with 5 chars per word this is about 8.33 chars per second, 0.12 seconds
             // per char.
             double charsPerSecond = WordsPerMinute / 60 * CharsPerWord;
-            double secondsPerChar = 1 / charsPerSecond;
-            return secondsPerChar;
+            return 1 / charsPerSecond;
         }
 
         Storyboard MakeFullAnimation(bool skipIntro, bool firstSlideOnly)
