@@ -38,8 +38,8 @@ namespace ValsaLix.NewRecordingStudio.Controllers
             // Chaining to the window lifetime tears down the current screen's controllers when the
             // window goes, not just on a switch.
             windowLifetime.Register(() => contentLifetime.Cancel());
-            // FromNow delivers changes only, so the first screen is built when the model next sets
-            // activeScreen, not here.
+            // FromNow starts with the current value, so the first screen is built here and each
+            // later change of activeScreen replaces it.
             recordingState.activeScreen.FromNow.Subscribe(windowLifetime, SetActiveScreen);
         }
 
