@@ -102,7 +102,7 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
             videoInfo.BitRate = videoInfo.BmiHeader.ImageSize * 8 * fps;
             videoInfo.BitErrorRate = 0;
             // In 100 ns units: 30 fps gives 333,333. An fps of 0 throws DivideByZeroException.
-            videoInfo.AvgTimePerFrame = 10000000 / fps;
+            videoInfo.AvgTimePerFrame = TimeSpan.TicksPerSecond / fps;
 
             mt.majorType = MediaType.Video;
             mt.sampleSize = videoInfo.BmiHeader.ImageSize;
@@ -257,12 +257,12 @@ namespace ValsaLix.NewRecordingStudio.VideoRecording
 
             const int bitCount = 24;
             // In 100 ns units, 10,000,000 is one second.
-            var maxKeyframeSpacing = 10000000L; // Keyframe spacing of 1 sec.
+            var maxKeyframeSpacing = TimeSpan.TicksPerSecond; // Keyframe spacing of 1 sec.
 
             int bufferWindow = 1000; // 1000 ms
 
             short quality = 95;
-            long avgTimePerFrame = 10000000 / fps;
+            long avgTimePerFrame = TimeSpan.TicksPerSecond / fps;
 
             // Create and setup the stream
             IWMStreamConfig streamConfig;
